@@ -16,7 +16,7 @@ using Caliburn.Micro;
 using Dalmemex.Common;
 using Dalmemex.Common.Wpf;
 using Dalmemex.OPC.Common;
-using Dalmemex.OPC.Common.Common;
+using static Dalmemex.OPC.Common.Common;
 using Dalmemex.OPC.Configurator.Contracts;
 using Dalmemex.OPC.Configurator.Core;
 using Dalmemex.OPC.Configurator.Workspace;
@@ -27,8 +27,8 @@ namespace Dalmemex.OPC.Configurator.OPC
   {
     private static readonly Dictionary<DeviceType, string> deviceTypeCollection = new Dictionary<DeviceType, string>
                                                                                   {
-                                                                                      { DeviceType.BCP2, "БЦП2" },
-                                                                                      { DeviceType.MK2, "МК2" } 
+                                                                                      { DeviceType.OvenCP2, "БЦП2" },
+                                                                                      { DeviceType.OvenMK2, "МК2" } 
                                                                                   };
     private static readonly Dictionary<ConnectionType, string> connectionTypeCollection = new Dictionary<ConnectionType, string>
                                                                                           {

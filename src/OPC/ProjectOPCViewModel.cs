@@ -349,7 +349,7 @@ namespace Dalmemex.OPC.Configurator.OPC
                 // Every device that is not UDP is grouped by serial port name. Modbus addresses
                 // only have to be unique within one port, so address 5 on two different ports
                 // passes.
-                if (dev.ConnectionType != ConnectionType.UDP)
+                if (dev.ConnectionType != ConnectionType.Udp)
                 {
                     if (!portSerDeviceDict.ContainsKey(dev.SerialPortName))
                     {
@@ -490,7 +490,7 @@ namespace Dalmemex.OPC.Configurator.OPC
 
         private void ParseOpcCfg(Stream stream, string path)
         {
-            LogLevel logLevel = LogLevel.Info;
+            LogLevel logLevel = LogLevel.Opc_LogLevel_Info;
             var connectionDict = new Dictionary<string, string>();
             var targetDict = new Dictionary<string, string>();
             var backupDict = new Dictionary<string, string>();

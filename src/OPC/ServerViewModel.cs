@@ -2,9 +2,7 @@ using System.Collections.Generic;
 using Caliburn.Micro;
 using Dalmemex.OPC.Common;
 using Dalmemex.OPC.Configurator.Workspace;
-using Dalmemex.OPC.Configurator.ISaGRAF;
 using Dalmemex.Common.Wpf;
-using Dalmemex.OPC.Configurator.Resources;
 
 namespace Dalmemex.OPC.Configurator.OPC
 {

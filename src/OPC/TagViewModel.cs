@@ -4,7 +4,6 @@ using Dalmemex.OPC.Common;
 using Dalmemex.OPC.Configurator.Workspace;
 using Dalmemex.Common.Wpf;
 using static Dalmemex.OPC.Common.Common;
-using Dalmemex.OPC.Configurator.Resources;
 
 namespace Dalmemex.OPC.Configurator.OPC
 {

@@ -8,14 +8,14 @@ namespace Dalmemex.OPC.Configurator.Workspace
     /// </summary>
     public class WorkspaceModeChangedEvent
     {
-        private readonly WorkspaceMode mode;
+        private readonly ConfiguratorMode mode;
 
-        public WorkspaceMode Mode
+        public ConfiguratorMode Mode
         {
             get { return mode; }
         }
 
-        public WorkspaceModeChangedEvent(WorkspaceMode mode)
+        public WorkspaceModeChangedEvent(ConfiguratorMode mode)
         {
             this.mode = mode;
         }
