@@ -1,5 +1,7 @@
 using System.Windows;
 
+using Dalmemex.OPC.Configurator.Core;
+
 namespace Dalmemex.OPC.Configurator
 {
     /// <summary>
@@ -7,5 +9,10 @@ namespace Dalmemex.OPC.Configurator
     /// </summary>
     public partial class App : Application
     {
+        protected override void OnStartup(StartupEventArgs e)
+        {
+            base.OnStartup(e);
+            new ShellBootstrapper().Run();
+        }
     }
 }
