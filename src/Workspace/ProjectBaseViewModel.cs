@@ -218,9 +218,9 @@ namespace Dalmemex.OPC.Configurator.Workspace
 			xmlDoc.XmlResolver = null;
 			xmlDoc.Load(projectFilePath);
 
-			// Each child of the first Project element is read as a Properties block; a file with
-			// no Project element throws.
-			foreach (XmlNode nodeList in xmlDoc.GetElementsByTagName("Project")[0].ChildNodes)
+			// Guid and Name are read from the first child element of the root: Project/Properties
+			// (SaveProject) or Config/Project (the OPC project's Save).
+			foreach (XmlNode nodeList in xmlDoc.SelectNodes("/*/*[1]"))
 			{
 				for (int i = 0; i < nodeList.ChildNodes.Count; i++)
 				{
