@@ -88,6 +88,15 @@ namespace Dalmemex.OPC.Configurator.Workspace
 
 		public void BrowsePath()
 		{
+			System.Windows.Forms.FolderBrowserDialog folder = new System.Windows.Forms.FolderBrowserDialog()
+			{
+				Description = "Выберите расположение проекта",
+				ShowNewFolderButton = false
+			};
+
+			// The path changes only on OK; cancelling keeps the previous directory.
+			if (folder.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+				ProjectDirectory = folder.SelectedPath;
 		}
 
 		public void CreateProject()
