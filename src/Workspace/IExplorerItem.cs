@@ -8,12 +8,12 @@ namespace Dalmemex.OPC.Configurator.Workspace
     /// </summary>
     internal interface IExplorerItem
     {
-        string Name { get; set; }
+        string Name { get; }
 
         bool IsSelected { get; set; }
 
         /// <summary> Пункты контекстного меню элемента. </summary>
-        List<ContextMenuVM> ConMenuCmdList { get; set; }
+        List<ContextMenuVM> ConMenuCmdList { get; }
     }
 
     /// <summary>

@@ -26,6 +26,6 @@ namespace Dalmemex.Common.Res
     {
         public static CultureManager Instance { get; } = new CultureManager();
 
-        public CultureInfo UICulture { get; set; } = CultureInfo.CurrentUICulture;
+        public CultureInfo UICulture { get; } = CultureInfo.CurrentUICulture;
     }
 }

@@ -13,7 +13,6 @@ namespace Dalmemex.Common.Wpf
 
         public RelayCommand(Action<object> execute, Func<object, bool> canExecute = null)
         {
-            ThrowIf.Argument.IsNull(execute, "execute");
             this.execute = execute;
             this.canExecute = canExecute;
         }
