@@ -57,7 +57,7 @@ namespace Dalmemex.OPC.Configurator.OPC
                     NotifyOfPropertyChange(() => IsaTypeStr);
             }
         }
-        public string IsaTypeStr { get; private set; }
+        public string IsaTypeStr => Common.Common.TagIsaTypeDictionary[IsaType];
 
 
         private string description = "";
@@ -83,21 +83,18 @@ namespace Dalmemex.OPC.Configurator.OPC
             }
         }
 
-        public string OPCTypeStr { get; private set; }
+        public string OPCTypeStr => Common.Common.TagOPCTypeDictionary[OPCType];
 
         /// <summary>
-        /// Each label is looked up straight after its type is assigned. If a type has no entry in
-        /// the Common dictionaries, the indexer throws KeyNotFoundException and the constructor
-        /// fails.
+        /// Each label is looked up for the tag's current type whenever it is read. If a type has no
+        /// entry in the Common dictionaries, the indexer throws KeyNotFoundException.
         /// </summary>
         public TagViewModel(string name, ushort address, TagIsaType isaType, TagOPCType opcType, string description)
         {
             Name = name;
             Address = address;
             IsaType = isaType;
-            IsaTypeStr = Common.Common.TagIsaTypeDictionary[IsaType];
             OPCType = opcType;
-            OPCTypeStr = Common.Common.TagOPCTypeDictionary[OPCType];
             Description = description;
         }
     }
