@@ -192,6 +192,9 @@ namespace Dalmemex.OPC.Configurator.Workspace
                     {
                         Title = windowTitle;
                     }
+                    NotifyOfPropertyChange(() => CanSaveProjectCmd);
+                    NotifyOfPropertyChange(() => CanCloseProjectCmd);
+                    NotifyOfPropertyChange(() => CanBuild);
                 }
             }
         }
