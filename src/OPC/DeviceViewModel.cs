@@ -596,12 +596,15 @@ namespace Dalmemex.OPC.Configurator.OPC
       {
         // A mismatch means appli.tst changed since the hash was saved. The state is set to the
         // sync prompt (MsgType 0) instead of silently replacing the list. Tags already published
-        // stay as they were until ApplyChanges runs.
+        // stay as they were until ApplyChanges runs. The watcher is pointed at the file, so
+        // NotApplyChanges can turn its events on.
         if (!GetMD5HashFromFile(appliStFile).Equals(ISaGRAFProjectHash) && !string.IsNullOrWhiteSpace(ISaGRAFProjectHash))
         {
           WaitingMessage = "Изменился проект ISaGRAF. Синхронизировать теги?";
           MsgType = 0;
           IsChanged = true;
+          watcher.Path = path;
+          watcher.Filter = "appli.tst";
           return false;
         }
       }
@@ -663,7 +666,7 @@ namespace Dalmemex.OPC.Configurator.OPC
         string line = String.Empty;
         while ((line = sr.ReadLine()) != null)
         {
-          if (!string.IsNullOrEmpty(line))
+          if (!string.IsNullOrWhiteSpace(line))
           {
             line = line.Replace(" ", "");
 
@@ -778,10 +781,10 @@ namespace Dalmemex.OPC.Configurator.OPC
                       throw;
                     }
                     var tagName = tagParam[1];
-                    // Entries in this section are added to isaProject.Analogs with Int as their
-                    // OPC type. Timers stays empty, so they are listed as TagIsaType.Int.
+                    // Entries in this section are added to isaProject.Timers with Int as their
+                    // OPC type, so they are listed as TagIsaType.Time.
                     var tag = new IsaVariables(addr, tagName, TagOPCType.Int);
-                    isaProject.Analogs.Add(tag);
+                    isaProject.Timers.Add(tag);
                   }
                   break;
 
@@ -1106,12 +1109,13 @@ namespace Dalmemex.OPC.Configurator.OPC
     }
 
     /// <summary>
-    /// Removes the device from its folder and clears the explorer selection, so no view stays bound
-    /// to the removed device.
+    /// Removes the device from its folder, releases its file watcher and clears the explorer
+    /// selection, so no view stays bound to the removed device.
     /// </summary>
     private void RemoveDeviceCmdExecute(object value)
     {
       this.parent.ChildItems.Remove(this);
+      watcher.Dispose();
 
       IShell shell = ShellBootstrapper.Container.GetInstance<IShell>();
       if (shell != null)
@@ -1334,10 +1338,10 @@ namespace Dalmemex.OPC.Configurator.OPC
     {
       // Reparses without the check, which also refreshes the stored hash and re-arms the watcher.
       // FillDevTagCollection then matches DevTagCollection to the new list. Nothing is done when
-      // IsChanged is false.
-      if (IsChanged)
+      // IsChanged is false, or when the reparse fails: its message stays and the published tags
+      // are kept.
+      if (IsChanged && ParseISaGRAFProject(ISaGRAFProjectPath, false))
       {
-        ParseISaGRAFProject(ISaGRAFProjectPath, false);
         IsChanged = false;
         WaitingMessage = "";
         FillDevTagCollection();
@@ -1350,12 +1354,14 @@ namespace Dalmemex.OPC.Configurator.OPC
     /// </summary>
     public static string GetMD5HashFromFile(string fileName)
     {
-      // FileMode.Open throws if the file is missing. Callers only reach here after File.Exists has
-      // passed.
-      FileStream file = new FileStream(fileName, FileMode.Open);
-      MD5 md5 = new MD5CryptoServiceProvider();
-      byte[] retVal = md5.ComputeHash(file);
-      file.Close();
+      // File.OpenRead throws if the file is missing. Callers only reach here after File.Exists has
+      // passed. The file is opened for reading only, as ParseISaGRAFProject opens it.
+      byte[] retVal;
+      using (FileStream file = File.OpenRead(fileName))
+      {
+        MD5 md5 = new MD5CryptoServiceProvider();
+        retVal = md5.ComputeHash(file);
+      }
 
       StringBuilder sb = new StringBuilder();
       for (int i = 0; i < retVal.Length; i++)

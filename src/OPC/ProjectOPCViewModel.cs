@@ -500,7 +500,7 @@ namespace Dalmemex.OPC.Configurator.OPC
                 int block = 0;
                 while ((s = sr.ReadLine()) != null)
                 {
-                    if (string.IsNullOrEmpty(s))
+                    if (string.IsNullOrWhiteSpace(s))
                     {
                         continue;
                     }
@@ -509,9 +509,8 @@ namespace Dalmemex.OPC.Configurator.OPC
                     // quoted application names. Keys and section names are compared ignoring case.
                     s = s.Replace(" ", "");
 
-                    // The line is known to be non-empty here, because empty lines were skipped
-                    // above. A line that held only spaces becomes empty, though, and indexing it
-                    // throws.
+                    // The line is known to be non-empty here, because empty lines and lines of
+                    // white space only were skipped above.
                     var symbol = s[0];
 
                     if ((symbol == '#') || (symbol == ';'))
