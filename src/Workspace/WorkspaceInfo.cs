@@ -23,7 +23,7 @@ namespace Dalmemex.OPC.Configurator.Workspace
             {
                 // Size and position reported while the window is minimized are ignored, so the
                 // stored values keep describing the last restored or maximized window.
-                if (WindowState == WindowState.Minimized)
+                if (windowState == WindowState.Minimized)
                     return;
                 // Saving only on a real change avoids rewriting the settings file for every
                 // repeated value pushed by a binding.
@@ -41,7 +41,7 @@ namespace Dalmemex.OPC.Configurator.Workspace
             get { return Dalmemex.OPC.Configurator.Properties.Workspace.Default.Height; }
             set
             {
-                if (WindowState == WindowState.Minimized)
+                if (windowState == WindowState.Minimized)
                     return;
                 if (value != Dalmemex.OPC.Configurator.Properties.Workspace.Default.Height)
                 {
@@ -52,13 +52,17 @@ namespace Dalmemex.OPC.Configurator.Workspace
         }
 
 
+        /// <summary> Текущее состояние окна, в том числе свёрнутое, которое не сохраняется. </summary>
+        private WindowState windowState;
+
         public WindowState WindowState
         {
             get { return Dalmemex.OPC.Configurator.Properties.Workspace.Default.WindowState; }
             set
             {
-                // Minimized is never stored, so the next session never starts minimized; the other
-                // setters also rely on this to skip minimized geometry.
+                // The current state is kept, so the other setters skip minimized geometry. Minimized
+                // is never stored, so the next session never starts minimized.
+                windowState = value;
                 if (value == WindowState.Minimized)
                     return;
                 if (value != Dalmemex.OPC.Configurator.Properties.Workspace.Default.WindowState)
@@ -74,7 +78,7 @@ namespace Dalmemex.OPC.Configurator.Workspace
             get { return Dalmemex.OPC.Configurator.Properties.Workspace.Default.Top; }
             set
             {
-                if (WindowState == WindowState.Minimized)
+                if (windowState == WindowState.Minimized)
                     return;
                 if (value != Dalmemex.OPC.Configurator.Properties.Workspace.Default.Top)
                 {
@@ -90,7 +94,7 @@ namespace Dalmemex.OPC.Configurator.Workspace
             get { return Dalmemex.OPC.Configurator.Properties.Workspace.Default.Left; }
             set
             {
-                if (WindowState == WindowState.Minimized)
+                if (windowState == WindowState.Minimized)
                     return;
                 if (value != Dalmemex.OPC.Configurator.Properties.Workspace.Default.Left)
                 {

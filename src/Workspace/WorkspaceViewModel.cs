@@ -32,6 +32,11 @@ namespace Dalmemex.OPC.Configurator.Workspace
         private readonly MemoryEventTarget logTarget = new MemoryEventTarget();
 
         /// <summary>
+        /// Правило журнала, направляющее сообщения в logTarget.
+        /// </summary>
+        private readonly NLog.Config.LoggingRule logRule;
+
+        /// <summary>
         /// Логгер
         /// </summary>
         private Logger logger;
@@ -302,7 +307,7 @@ namespace Dalmemex.OPC.Configurator.Workspace
 
             // Инициализация ловца сообщений лога.
             NLog.LogManager.Configuration.LoggingRules.Add(
-                new NLog.Config.LoggingRule(
+                logRule = new NLog.Config.LoggingRule(
                     "*",
                     NLog.LogLevel.Info,
                     logTarget));
@@ -324,7 +329,11 @@ namespace Dalmemex.OPC.Configurator.Workspace
                 try
                 {
                     // Errors during cleanup are swallowed, so base.Dispose still runs even if
-                    // unsubscribing or disposing the project throws.
+                    // unsubscribing or disposing the project throws. The log rule and handler go
+                    // first, so the global log configuration keeps nothing of this instance.
+                    logTarget.EventReceived -= LogTarget_EventReceived;
+                    NLog.LogManager.Configuration.LoggingRules.Remove(logRule);
+                    NLog.LogManager.ReconfigExistingLoggers();
                     eventAggregator.Unsubscribe(this);
                     // Dispose дочерние объекты.
                     ClearWorkspace();
@@ -636,8 +645,9 @@ namespace Dalmemex.OPC.Configurator.Workspace
             }
             catch (Exception ex)
             {
-                // Open errors only go to the log. The mode stays StartPage, so PrepareWorkspace
-                // has not added anything to the tree.
+                // Open errors only go to the log. The workspace is reset, so a half-loaded project
+                // is not left set; PrepareWorkspace has not added anything to the tree.
+                ClearWorkspace();
                 logger.Error(ex, "Произошла ошибка при открытии проекта");
             }
         }
@@ -788,7 +798,7 @@ namespace Dalmemex.OPC.Configurator.Workspace
         {
             string path = ApplicationPath + "Install-as-exe.bat";
             ProcessStartInfo processInfo = new ProcessStartInfo();
-            processInfo.UseShellExecute = false;
+            processInfo.UseShellExecute = true;
             processInfo.CreateNoWindow = true; 
             processInfo.FileName = "cmd.exe";
             processInfo.Verb = "runas";
@@ -797,13 +807,15 @@ namespace Dalmemex.OPC.Configurator.Workspace
             processInfo.Arguments = "/C \"" + path + "\"";
             try
             {
-                Process registrationProcess = new Process();
-                registrationProcess.StartInfo = processInfo;
-                registrationProcess.Start();
-                // This waits for the batch file to finish on the calling thread, so the window
-                // does not respond until it ends. The message then reports only that the process
-                // started and exited without an exception.
-                registrationProcess.WaitForExit();
+                using (Process registrationProcess = new Process())
+                {
+                    registrationProcess.StartInfo = processInfo;
+                    registrationProcess.Start();
+                    // This waits for the batch file to finish on the calling thread, so the
+                    // window does not respond until it ends. The message then reports only that
+                    // the process started and exited without an exception.
+                    registrationProcess.WaitForExit();
+                }
                 MessageBox.Show("Служба установлена");
             }
             catch (Exception)
@@ -816,19 +828,21 @@ namespace Dalmemex.OPC.Configurator.Workspace
         {
             string path = ApplicationPath + "Uninstall.bat";
             ProcessStartInfo processInfo = new ProcessStartInfo();
-            processInfo.UseShellExecute = false;
+            processInfo.UseShellExecute = true;
             processInfo.CreateNoWindow = true;
             processInfo.FileName = "cmd.exe";
             processInfo.Verb = "runas";
             processInfo.Arguments = "/C \"" + path + "\"";
             try
             {
-                Process registrationProcess = new Process();
-                registrationProcess.StartInfo = processInfo;
-                registrationProcess.Start();
-                // Same as installation: the wait blocks the calling thread until the uninstall
-                // batch file finishes.
-                registrationProcess.WaitForExit();
+                using (Process registrationProcess = new Process())
+                {
+                    registrationProcess.StartInfo = processInfo;
+                    registrationProcess.Start();
+                    // Same as installation: the wait blocks the calling thread until the uninstall
+                    // batch file finishes.
+                    registrationProcess.WaitForExit();
+                }
                 MessageBox.Show("Служба удалена");
             }
             catch (Exception)
