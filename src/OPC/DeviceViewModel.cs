@@ -352,8 +352,8 @@ namespace Dalmemex.OPC.Configurator.OPC
 
     Point startPoint;
 
-    int ttt;
-    int uuu;
+    int unselectedTagCount;
+    int nonTagItemCount;
     string isaSortColumn = "Name";
     ListSortDirection isaSortDirection;
 
@@ -506,14 +506,14 @@ namespace Dalmemex.OPC.Configurator.OPC
         IsChanged = false;
 
         List<TagViewModel> existsTags = new List<TagViewModel>();
-        foreach (TagViewModel t2 in IsaTagCollection)
+        foreach (TagViewModel isaTag in IsaTagCollection)
         {
           bool isExists = false;
-          foreach (TagViewModel tt2 in DevTagCollection)
+          foreach (TagViewModel devTag in DevTagCollection)
           {
             // Matching is by name only, and it is case-sensitive. Two tags that differ only in
             // case are both added.
-            if (t2.Name == tt2.Name)
+            if (isaTag.Name == devTag.Name)
             {
               isExists = true;
               break;
@@ -522,29 +522,29 @@ namespace Dalmemex.OPC.Configurator.OPC
 
           if (!isExists) // Добавлять
           {
-            TagViewModel addTag = new TagViewModel(t2.Name, t2.Address, t2.IsaType, t2.OPCType, t2.Description);
+            TagViewModel addTag = new TagViewModel(isaTag.Name, isaTag.Address, isaTag.IsaType, isaTag.OPCType, isaTag.Description);
             DevTagCollection.Add(addTag);
           }
           else
           {
-            existsTags.Add(t2);
+            existsTags.Add(isaTag);
           }
         }
 
         if (existsTags.Count > 0)
         {
-          StringBuilder s1 = new StringBuilder();
+          StringBuilder strBld = new StringBuilder();
 
-          foreach (TagViewModel t3 in existsTags)
+          foreach (TagViewModel existsTag in existsTags)
           {
-            s1.Append(t3.Name);
-            s1.Append(", ");
+            strBld.Append(existsTag.Name);
+            strBld.Append(", ");
           }
           // Removes the trailing ", " after the last name. This runs only when existsTags is
           // non-empty, so the length is always at least 2.
-          s1 = s1.Remove(s1.Length - 2, 2);
+          strBld = strBld.Remove(strBld.Length - 2, 2);
 
-          MessageBox.Show(string.Format("Следующие теги уже имеются в списке:\n{0}", s1.ToString()),
+          MessageBox.Show(string.Format("Следующие теги уже имеются в списке:\n{0}", strBld.ToString()),
                           "Информация",
                           MessageBoxButton.OK,
                           MessageBoxImage.Information);
@@ -892,7 +892,7 @@ namespace Dalmemex.OPC.Configurator.OPC
       {
         if (!(item is TagViewModel))
         {
-          uuu++;
+          nonTagItemCount++;
         }
 
         if ((item as TagViewModel).IsSelected)
@@ -901,7 +901,7 @@ namespace Dalmemex.OPC.Configurator.OPC
         }
         else
         {
-          ttt++;
+          unselectedTagCount++;
         }
       }
 
