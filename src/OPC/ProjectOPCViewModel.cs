@@ -378,27 +378,25 @@ namespace Dalmemex.OPC.Configurator.OPC
                         return false;
                     }
 
-                    // Addresses are compared after casting to ushort, so the key is the value as
-                    // it is sent on the bus.
-                    if (!portSerDict.ContainsKey((ushort)dev.ModbusAddress))
+                    if (!portSerDict.ContainsKey(dev.ModbusAddress))
                     {
-                        portSerDict.Add((ushort)dev.ModbusAddress, dev.Name);
+                        portSerDict.Add(dev.ModbusAddress, dev.Name);
                     }
                     else
                     {
-                        var err = $"Совпадение Modbus адресов в устройствах '{dev.Name}' и '{portSerDict[(ushort)dev.ModbusAddress]}' на порту '{portSerDevices.Key}'";
+                        var err = $"Совпадение Modbus адресов в устройствах '{dev.Name}' и '{portSerDict[dev.ModbusAddress]}' на порту '{portSerDevices.Key}'";
 
                         logger.Warn(err);
                         return false;
                     }
                     if (dev.IsRedunt)
-                        if (!portSerDict.ContainsKey((ushort)dev.ModbusAddress2))
+                        if (!portSerDict.ContainsKey(dev.ModbusAddress2))
                         {
-                            portSerDict.Add((ushort)dev.ModbusAddress2, dev.Name);
+                            portSerDict.Add(dev.ModbusAddress2, dev.Name);
                         }
                         else
                         {
-                            var err = $"Совпадение Modbus адресов в устройствах '{dev.Name}' и '{portSerDict[(ushort)dev.ModbusAddress2]}' на порту '{portSerDevices.Key}'";
+                            var err = $"Совпадение Modbus адресов в устройствах '{dev.Name}' и '{portSerDict[dev.ModbusAddress2]}' на порту '{portSerDevices.Key}'";
 
                             logger.Warn(err);
                             return false;
@@ -846,7 +844,7 @@ namespace Dalmemex.OPC.Configurator.OPC
 
             // The server file takes the project name with the .m_opc extension, and that path is
             // stored later as DefaultFileName.
-            string desscarionFilePath = Dalmemex.OPC.Common.Common.ServerConfigDirectory + "\\" + Name + ".m_opc";
+            string serverCfgFilePath = Dalmemex.OPC.Common.Common.ServerConfigDirectory + "\\" + Name + ".m_opc";
 
             if (!Directory.Exists(Dalmemex.OPC.Common.Common.ServerConfigDirectory))
             {
@@ -869,7 +867,7 @@ namespace Dalmemex.OPC.Configurator.OPC
 
             // Закрытие документа
             textWriter.Close();
-            textWriter = new XmlTextWriter(desscarionFilePath, Encoding.UTF8);
+            textWriter = new XmlTextWriter(serverCfgFilePath, Encoding.UTF8);
             // Запись заголовка документа
             textWriter.WriteStartDocument();
             // Запись корневого узла
@@ -882,10 +880,10 @@ namespace Dalmemex.OPC.Configurator.OPC
 
             // Both documents were just written as empty skeletons with an XML declaration. Any
             // earlier content of these files is replaced.
-            XmlDocument doc = new XmlDocument();
-            doc.Load(Dalmemex.OPC.Common.Common.OPCConfigFilePath);
-            XmlDocument doc2 = new XmlDocument();
-            doc2.Load(desscarionFilePath);
+            XmlDocument opcCfgDoc = new XmlDocument();
+            opcCfgDoc.Load(Dalmemex.OPC.Common.Common.OPCConfigFilePath);
+            XmlDocument serverCfgDoc = new XmlDocument();
+            serverCfgDoc.Load(serverCfgFilePath);
 
             var cfg = new Config();
             cfg.System.AboutDialog = "Dalmemex.OPC.Driver.AboutForm, Dalmemex.OPC.Driver";
@@ -917,28 +915,28 @@ namespace Dalmemex.OPC.Configurator.OPC
 
             // The root of the server file carries its tree name, a new Id on every build, and the
             // driver factory type that the runtime loads.
-            doc2.DocumentElement.AppendChild(CreateXmlProperty(doc2, "Карта переменных", "MasterOpc.NameInTree"));
-            doc2.DocumentElement.AppendChild(CreateXmlProperty(doc2, Guid.NewGuid().ToString(), "MasterOpc.Id"));
-            doc2.DocumentElement.AppendChild(CreateXmlProperty(doc2, "Dalmemex.OPC.Driver.DriverFactory,Dalmemex.OPC.Driver", "DriverFactoryName"));
+            serverCfgDoc.DocumentElement.AppendChild(CreateXmlProperty(serverCfgDoc, "Карта переменных", "MasterOpc.NameInTree"));
+            serverCfgDoc.DocumentElement.AppendChild(CreateXmlProperty(serverCfgDoc, Guid.NewGuid().ToString(), "MasterOpc.Id"));
+            serverCfgDoc.DocumentElement.AppendChild(CreateXmlProperty(serverCfgDoc, "Dalmemex.OPC.Driver.DriverFactory,Dalmemex.OPC.Driver", "DriverFactoryName"));
             // The server options go to the OPC config before any devices, so the OPCServer element
             // comes before DeviceList.
-            GenerateServerOptions2(doc);
-            GenerateTags(doc2, doc, cfg);
-            doc.Save(Dalmemex.OPC.Common.Common.OPCConfigFilePath);
-            doc2.Save(desscarionFilePath);
+            GenerateServerOptions2(opcCfgDoc);
+            GenerateTags(serverCfgDoc, opcCfgDoc, cfg);
+            opcCfgDoc.Save(Dalmemex.OPC.Common.Common.OPCConfigFilePath);
+            serverCfgDoc.Save(serverCfgFilePath);
             Stream file = File.Create(Dalmemex.OPC.Common.Common.DriverDescriptionFilePath);
             var xmlser = new XmlSerializer(typeof(Config));
             xmlser.Serialize(file, cfg);
             file.Close();
-            XmlDocument doc3 = new XmlDocument();
-            doc3.Load(Dalmemex.OPC.Common.Common.DriverDescriptionFilePath);
+            XmlDocument driverDescriptionDoc = new XmlDocument();
+            driverDescriptionDoc.Load(Dalmemex.OPC.Common.Common.DriverDescriptionFilePath);
             // LastChild is the root element, because the XML declaration comes before it.
-            XmlNode node = doc3.LastChild;
+            XmlNode node = driverDescriptionDoc.LastChild;
             // The serializer puts xsi and xsd namespace declarations on the root, and they are
             // stripped from the driver description file.
             node.Attributes.RemoveNamedItem("xmlns:xsi");
             node.Attributes.RemoveNamedItem("xmlns:xsd");
-            doc3.Save(Dalmemex.OPC.Common.Common.DriverDescriptionFilePath);
+            driverDescriptionDoc.Save(Dalmemex.OPC.Common.Common.DriverDescriptionFilePath);
 
 
             string driverName = "Dalmemex.OPC.Driver.DriverFactory,Dalmemex.OPC.Driver";
@@ -978,33 +976,33 @@ namespace Dalmemex.OPC.Configurator.OPC
             // into DescriptionFilePath.
             descriptionFull = descriptionFull.Replace("xmlns", "qqqqqqqxmlns");
             string xsltFilePath = "AddGroups.xsl";
-            var assBase = typeof(DummyResources);
+            var resourcesType = typeof(DummyResources);
             string descriptionGroups = "";
 
             // The stylesheet is an embedded resource in the assembly that holds DummyResources,
             // looked up in that type's namespace.
-            using (Stream xsltStream = Assembly.GetAssembly(assBase).GetManifestResourceStream(assBase, xsltFilePath))
+            using (Stream xsltStream = Assembly.GetAssembly(resourcesType).GetManifestResourceStream(resourcesType, xsltFilePath))
             {
                 descriptionGroups = INSATSystem.Library.Xml.XsltConverting.Convert(descriptionFull, xsltStream);
                 File.WriteAllText(Dalmemex.OPC.Common.Common.DescriptionGroupFilePath, descriptionGroups);
             }
 
-            XmlDocument doc1 = new XmlDocument();
-            doc1.Load(Dalmemex.OPC.Common.Common.MasterOPCConfigFilePath);
-            XmlNode node1 = doc1.LastChild;
+            XmlDocument masterConfigDoc = new XmlDocument();
+            masterConfigDoc.Load(Dalmemex.OPC.Common.Common.MasterOPCConfigFilePath);
+            XmlNode masterConfigNode = masterConfigDoc.LastChild;
             // When DefaultFileName does not exist, SelectSingleNode returns null and the
             // assignment throws. The catch then appends a new element holding the same path.
             try
             {
-                node1.SelectSingleNode("DefaultFileName").InnerText = desscarionFilePath;
+                masterConfigNode.SelectSingleNode("DefaultFileName").InnerText = serverCfgFilePath;
             }
             catch (Exception)
             {
-                XmlNode node11 = doc1.CreateNode(XmlNodeType.Element, "DefaultFileName", "");
-                node11.InnerText = desscarionFilePath;
-                node1.AppendChild(node11);
+                XmlNode defaultFileNameNode = masterConfigDoc.CreateNode(XmlNodeType.Element, "DefaultFileName", "");
+                defaultFileNameNode.InnerText = serverCfgFilePath;
+                masterConfigNode.AppendChild(defaultFileNameNode);
             }
-            doc1.Save(Dalmemex.OPC.Common.Common.MasterOPCConfigFilePath);
+            masterConfigDoc.Save(Dalmemex.OPC.Common.Common.MasterOPCConfigFilePath);
         }
 
         /// <summary>
@@ -1112,7 +1110,7 @@ namespace Dalmemex.OPC.Configurator.OPC
                 }
                 else
                 {
-                    var group0 = new Element()
+                    var deviceGroup = new Element()
                     {
                         category = "Group",
                         displayName = dev.Name,
@@ -1122,20 +1120,20 @@ namespace Dalmemex.OPC.Configurator.OPC
 
                     XmlNode elementNode = serverCfgDoc.CreateElement("Element");
                     serverCfgDoc.DocumentElement.AppendChild(elementNode);
-                    elementNode.AppendChild(CreateXmlProperty(serverCfgDoc, group0.displayName,
+                    elementNode.AppendChild(CreateXmlProperty(serverCfgDoc, deviceGroup.displayName,
                         "MasterOpc.NameInTree"));
                     elementNode.AppendChild(CreateXmlProperty(serverCfgDoc, Guid.NewGuid().ToString(), "MasterOpc.Id"));
-                    elementNode.AppendChild(CreateXmlProperty(serverCfgDoc, group0.category, "MasterOpc.Category"));
-                    elementNode.AppendChild(CreateXmlProperty(serverCfgDoc, group0.kind, "MasterOpc.Kind"));
-                    elementNode.AppendChild(CreateXmlProperty(serverCfgDoc, group0.displayName,
+                    elementNode.AppendChild(CreateXmlProperty(serverCfgDoc, deviceGroup.category, "MasterOpc.Category"));
+                    elementNode.AppendChild(CreateXmlProperty(serverCfgDoc, deviceGroup.kind, "MasterOpc.Kind"));
+                    elementNode.AppendChild(CreateXmlProperty(serverCfgDoc, deviceGroup.displayName,
                         "MasterOpc.Description"));
 
                     foreach (var tag in dev.DevTagCollection)
                     {
-                        GenerateTag(serverCfgDoc, group0, tag, elementNode, devId);
+                        GenerateTag(serverCfgDoc, deviceGroup, tag, elementNode, devId);
                     }
 
-                    config.Element.Add(group0);
+                    config.Element.Add(deviceGroup);
                 }
                 devId++;
             }
@@ -1189,12 +1187,12 @@ namespace Dalmemex.OPC.Configurator.OPC
             };
 
             //Description
-            Property element1 = CreateDescriptionProperty(document, tag.Description, el);
-            element.Property.Add(element1);
+            Property prDescription = CreateDescriptionProperty(document, tag.Description, el);
+            element.Property.Add(prDescription);
 
             //IsWritable
-            Property element2 = CreateIsWritableProperty(document, "true", "Запись разреш.", "Запись разреш.", el);
-            element.Property.Add(element2);
+            Property prIsWritable = CreateIsWritableProperty(document, "true", "Запись разреш.", "Запись разреш.", el);
+            element.Property.Add(prIsWritable);
 
             // The tag name is the prefixed name in the flat view and the bare name inside a device
             // group.
