@@ -120,8 +120,7 @@ namespace Dalmemex.OPC.Configurator.Workspace
             // Adds the type to the list shown in the dialogs and registers it per request under
             // its GUID, so each lookup makes a new project.
             AvailableProjectTypeList.Add(type);
-			Type t = type.Type;
-            ShellBootstrapper.Container.RegisterPerRequest(typeof(IProject), type.GUID, t);
+            ShellBootstrapper.Container.RegisterPerRequest(typeof(IProject), type.GUID, type.Type);
         }
 
         #region Methods
@@ -220,15 +219,15 @@ namespace Dalmemex.OPC.Configurator.Workspace
 
 			// Guid and Name are read from the first child element of the root: Project/Properties
 			// (SaveProject) or Config/Project (the OPC project's Save).
-			foreach (XmlNode nodeList in xmlDoc.SelectNodes("/*/*[1]"))
+			foreach (XmlNode propertiesNode in xmlDoc.SelectNodes("/*/*[1]"))
 			{
-				for (int i = 0; i < nodeList.ChildNodes.Count; i++)
+				for (int i = 0; i < propertiesNode.ChildNodes.Count; i++)
 				{
 					try
 					{
 						//Загрузка параметров.
-						var project = ShellBootstrapper.Container.GetInstance<IProject>(nodeList["Guid"].InnerText);
-						project.Name = nodeList["Name"].InnerText;
+						var project = ShellBootstrapper.Container.GetInstance<IProject>(propertiesNode["Guid"].InnerText);
+						project.Name = propertiesNode["Name"].InnerText;
 						// The project folder is the folder of the file, whatever the saved name
 						// is.
 						project.ProjectDirectory = Path.GetDirectoryName(projectFilePath);
@@ -254,17 +253,17 @@ namespace Dalmemex.OPC.Configurator.Workspace
 			xmlDoc.XmlResolver = null;
 			xmlDoc.Load(ProjectFilePath);
 
-			foreach (XmlNode nodeList in xmlDoc.GetElementsByTagName("Project")[0].ChildNodes)
+			foreach (XmlNode propertiesNode in xmlDoc.GetElementsByTagName("Project")[0].ChildNodes)
 			{
-				for (int i = 0; i < nodeList.ChildNodes.Count; i++)
+				for (int i = 0; i < propertiesNode.ChildNodes.Count; i++)
 				{
 					//Загрузка параметров.
-					this.Name = nodeList["Name"].InnerText;
-					this.Company = nodeList["Company"].InnerText;
-					this.Author = nodeList["Author"].InnerText;
-					this.CreatedDate = DateTime.FromBinary(Convert.ToInt64(nodeList["CreatedDate"].InnerText));
-					this.ChangeDate = DateTime.FromBinary(Convert.ToInt64(nodeList["ChangeDate"].InnerText));
-					this.Comment = nodeList["Comment"].InnerText;
+					this.Name = propertiesNode["Name"].InnerText;
+					this.Company = propertiesNode["Company"].InnerText;
+					this.Author = propertiesNode["Author"].InnerText;
+					this.CreatedDate = DateTime.FromBinary(Convert.ToInt64(propertiesNode["CreatedDate"].InnerText));
+					this.ChangeDate = DateTime.FromBinary(Convert.ToInt64(propertiesNode["ChangeDate"].InnerText));
+					this.Comment = propertiesNode["Comment"].InnerText;
 				}
 			}
 		}

@@ -783,7 +783,7 @@ namespace Dalmemex.OPC.Configurator.Workspace
             settings.Title = "О программе";
             settings.ResizeMode = ResizeMode.NoResize;
             var windowManager = Core.ShellBootstrapper.Container.GetInstance<IWindowManager>();
-            var ret = (bool?)windowManager.ShowDialog(dialogViewModel, settings: settings);
+            windowManager.ShowDialog(dialogViewModel, settings: settings);
         }
 
         /// <summary>
